@@ -1,0 +1,347 @@
+using Unity.Services.Multiplayer;
+using Unity.Services.Authentication;
+using Unity.Services.Core;
+using System;
+using UnityEngine;
+using UnityEngine.UI;
+using Unity.Netcode;
+using TMPro;
+using Unity.Collections;
+using System.Collections.Generic;
+using Unity.Netcode.Transports.UTP;
+using Unity.Netcode.Components;
+
+// Requires Unity Netcode
+public class Grabber : NetworkBehaviour
+{
+    [SerializeField] public float armSize = 1;
+    [SerializeField] public float Stiffness = 1;
+    [SerializeField] public float Damping = 1.25f;
+    [SerializeField] public float freeLength = 0.5f;
+    [SerializeField] public PlayerMovement playerMovement;
+    [SerializeField] public Camera playerCamera;
+    [SerializeField] public GameObject player;
+    [SerializeField] public GameObject prefabCube;
+
+    private Ray RayOrigin;
+    private RaycastHit HitInfo;
+    private Dictionary<string, NetworkObject[]> RenderArm = new Dictionary<string, NetworkObject[]>();
+    private Dictionary<string, GameObject[]> Arms = new Dictionary<string, GameObject[]>();
+    private Dictionary<string, bool> Holding = new();
+
+    private Rigidbody playerRb;
+    private bool once;
+    private ulong localClientId;
+
+
+    public override void OnNetworkSpawn()
+    {
+        playerRb = player.GetComponent<Rigidbody>();
+        if (playerRb == null)
+        {
+            playerRb = player.AddComponent<Rigidbody>();
+        }
+        playerRb.constraints = RigidbodyConstraints.FreezeRotationX | RigidbodyConstraints.FreezeRotationZ;
+        player.AddComponent<NetworkRigidbody>();
+
+        localClientId = NetworkManager.Singleton.LocalClientId;
+    }
+
+    [ServerRpc]
+    private void createArmsServerRpc(ulong hitPointID, Vector3 hitPos, bool use_Left, ServerRpcParams rpcParams = default)
+    {
+        //find gameObject using NetworkObject
+        var hitPoint = NetworkManager.Singleton.SpawnManager.SpawnedObjects[hitPointID].gameObject;
+        ulong id = rpcParams.Receive.SenderClientId;
+
+        //Debug + Logic
+        Debug.Log("Grabbed: "+hitPoint.name+" | Client ID: "+id);
+        if (hitPoint.tag == "EditorOnly" || hitPoint.tag == "Player")
+        {
+            Debug.LogWarning("Object is not grabbable!");
+            return;
+        }
+
+        var rb = hitPoint.GetComponent<Rigidbody>();
+        if (rb == null)
+        {
+            rb =hitPoint.AddComponent<Rigidbody>();
+        }
+        GameObject downPoint = NetworkManager.Singleton.SpawnManager.InstantiateAndSpawn(prefabCube.GetComponent<NetworkObject>()).gameObject;
+
+        GameObject pointWithJoint;
+
+        if (use_Left)
+        {
+            pointWithJoint = Instantiate(prefabCube, hitPos, Quaternion.identity);
+            pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+            pointWithJoint.GetComponent<NetworkObject>().Spawn();
+            pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
+            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.gameObject.GetComponent<Rigidbody>().isKinematic);
+            return;
+        }else
+        {
+            pointWithJoint = Instantiate(prefabCube, hitPos, Quaternion.identity);
+            pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
+            pointWithJoint.GetComponent<NetworkObject>().Spawn();
+            pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
+            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.gameObject.GetComponent<Rigidbody>().isKinematic);
+        }
+    }
+
+    [ServerRpc]
+    private void removeArmServerRpc(ulong armID, ulong pointID, ServerRpcParams rpcParams = default)
+    {
+        ulong id = rpcParams.Receive.SenderClientId;
+
+        NetworkObject armPart = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID];
+        NetworkObject hitPoint = NetworkManager.Singleton.SpawnManager.SpawnedObjects[pointID];
+
+        removeArmClientRpc(armID, id);
+        armPart.Despawn();
+        hitPoint.Despawn();
+    }
+
+    [ServerRpc]
+    private void requestVelocityForceServerRpc(ulong gameObjID, Vector3 velocity)
+    {
+        if (!IsServer)
+        {
+            return;
+        }
+        if (!NetworkManager.Singleton.SpawnManager.SpawnedObjects.ContainsKey(gameObjID))
+        {
+            return;
+        }
+        NetworkObject gameObj = NetworkManager.Singleton.SpawnManager.SpawnedObjects[gameObjID];
+        if (gameObj == null)
+        {
+            return;
+        }
+
+        //Apply Force
+        GameObject actualObject = gameObj.gameObject;
+        if (actualObject.GetComponent<Rigidbody>() != null)
+        {
+            actualObject.GetComponent<Rigidbody>().AddForce(velocity);
+        }
+    }
+    
+    [ClientRpc]
+    private void removeArmClientRpc(ulong armID, ulong id)
+    {
+        bool use_Left = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID].name.Split("_")[0] == "Left";
+
+        //Remove from list on clients
+        string panel = (use_Left ? "Left" : "Right") + "_" + id.ToString();
+        RenderArm.Remove(panel);
+
+        if (localClientId == id)
+        {
+            Arms.Remove(use_Left ? "Left" : "Right");
+            Holding.Remove(use_Left ? "Left" : "Right");
+        }
+    }
+
+    [ClientRpc]
+    private void createVisualClientRpc(ulong armID, ulong pointID, ulong holdID, ulong id, bool use_left, bool isKinematic)
+    {
+        if (!IsClient)
+        {
+            return;
+        }
+        NetworkObject front = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID];
+        NetworkObject back = NetworkManager.Singleton.SpawnManager.SpawnedObjects[pointID];
+        NetworkObject hold = NetworkManager.Singleton.SpawnManager.SpawnedObjects[holdID];
+        NetworkObject playerObj = NetworkManager.Singleton.ConnectedClients[id].PlayerObject;
+
+        front.name = (use_left ? "Left" : "Right") +"_Arm_"+id.ToString();
+
+        Destroy(front.gameObject.GetComponent<BoxCollider>());
+        Destroy(front.gameObject.GetComponent<NetworkRigidbody>());
+        Destroy(front.gameObject.GetComponent<Rigidbody>());
+        Destroy(back.gameObject.GetComponent<BoxCollider>());
+
+        //Deal with Updating Arms
+        string panel = front.name.Split("_")[0] + "_" + front.name.Split("_")[2];
+        RenderArm.Add(panel, new NetworkObject[] {front, back, hold, playerObj});
+        
+        if (localClientId == id)
+        {
+            Arms.Add(use_left ? "Left" : "Right", new GameObject[] { front.gameObject, back.gameObject });
+            Holding.Add(use_left ? "Left" : "Right", isKinematic);
+        }
+    }
+    
+    [ClientRpc]
+    private void UpdateArmVisualClientRpc() // Called on all clients, so we do not need to check for IsClient
+    {
+        foreach (KeyValuePair<string, NetworkObject[]> pair in RenderArm)
+        {
+            NetworkObject[] Broken = pair.Value;
+            var arm = Broken[0].gameObject;
+            var hitPoint = Broken[1].gameObject;
+            var holdPoint = Broken[2].gameObject;
+            var playerObject = Broken[3].gameObject;
+
+            if (arm == null || hitPoint == null || holdPoint == null || playerObject == null)
+            {
+                continue;
+            }
+
+            bool use_left = arm.name.Split("_")[0] == "Left";
+            Vector3 arm_start = playerObject.transform.position; // Sync with server  
+            Vector3 offset = playerObject.transform.right * (use_left ? armSize : -armSize);
+            arm_start += offset;
+
+            Vector3 hitPos = hitPoint.transform.position; // Sync with server
+
+            arm.transform.localScale = new Vector3(armSize, (hitPos - arm_start).magnitude+armSize, armSize);
+            arm.transform.position = (arm_start + hitPos) / 2;
+            arm.transform.LookAt(hitPos);
+            arm.transform.Rotate(-90, 0, 0);
+        }
+    }
+
+    [ClientRpc]
+    private void UpdateKinematicClientRpc(ulong id)
+    {
+        playerRb.isKinematic = (Holding.ContainsKey("Left") && !Holding.ContainsKey("Right") && !Holding["Left"]) || 
+        (Holding.ContainsKey("Right") && !Holding.ContainsKey("Left") && !Holding["Right"]) || 
+        (Holding.ContainsKey("Left") && Holding.ContainsKey("Right") && !Holding["Right"] && !Holding["Left"]) || 
+        (!Holding.ContainsKey("Right") && !Holding.ContainsKey("Left"));
+        playerMovement.MovementEnabled = playerRb.isKinematic;
+        if (playerRb.isKinematic)
+        {
+            player.transform.rotation = Quaternion.Euler(0, player.transform.rotation.eulerAngles.y, 0);
+        }
+    }
+
+    void Update()
+    {
+        if (IsServer)
+        {   
+            UpdateArmVisualClientRpc(); //Telling the Client to update local client value on the server
+            UpdateKinematicClientRpc(localClientId); // Telling the Client to update the isKinematic value of the Player
+        }
+        if (!IsOwner)
+        {
+            return; // Only player owner can control it (No other clients)
+        }
+
+        /*
+        Here contain of all the input from player
+        */
+        if (Physics.Raycast(playerCamera.transform.position, playerCamera.transform.forward, out HitInfo, 100.0f) && !once)
+        {
+            if (Input.GetKeyDown("e"))
+            {
+                if (!Arms.ContainsKey("Left"))
+                {
+                    if (HitInfo.collider.gameObject.GetComponent<NetworkObject>())
+                    {
+                        createArmsServerRpc(HitInfo.collider.gameObject.GetComponent<NetworkObject>().NetworkObjectId, HitInfo.point, true);
+                        once = true;
+                    }
+                }
+            }
+            if (Input.GetKeyDown("q"))
+            {
+                if (!Arms.ContainsKey("Right"))
+                {
+                    if (HitInfo.collider.gameObject.GetComponent<NetworkObject>())
+                    {
+                        createArmsServerRpc(HitInfo.collider.gameObject.GetComponent<NetworkObject>().NetworkObjectId, HitInfo.point, false);
+                        once = true;
+                    }
+                }
+            }
+        }
+        
+        if (Input.GetKeyDown("e"))
+        {
+            if (Arms.ContainsKey("Left") && !once)
+            {
+                removeArmServerRpc(Arms["Left"][0].GetComponent<NetworkObject>().NetworkObjectId, Arms["Left"][1].GetComponent<NetworkObject>().NetworkObjectId);
+                once = true;
+            }
+        }
+        if (Input.GetKeyDown("q"))
+        {
+            if (Arms.ContainsKey("Right") && !once)
+            {
+                removeArmServerRpc(Arms["Right"][0].GetComponent<NetworkObject>().NetworkObjectId, Arms["Right"][1].GetComponent<NetworkObject>().NetworkObjectId);
+                once = true;
+            }
+        }
+
+        if ((Input.GetKeyUp("e") || Input.GetKeyUp("q")))
+        {
+            once = false;
+        }
+
+
+        if (Arms.ContainsKey("Left"))
+        {
+            GameObject[] objects = Arms["Left"];
+            var hitPoint = objects[0];
+            var holdPoint = objects[1];
+
+            if (holdPoint != null && hitPoint != null) {
+                Vector3 anchorPos = player.transform.position;
+
+                //Offsetting so it does rotate around where the hand is located
+                Vector3 offset = player.transform.right * armSize;
+                anchorPos += offset;
+
+                //Stiffness + Damping
+                var distance = holdPoint.transform.position - anchorPos; // Hand position and hook position
+                var distancePlayer = distance.magnitude;
+                Vector3 v = distance.normalized * Stiffness * (distancePlayer - freeLength);
+
+                //Damping
+                Vector3 damping = -(player.GetComponent<Rigidbody>().linearVelocity-holdPoint.GetComponent<Rigidbody>().linearVelocity)*Damping;
+                
+                //Sum of forces
+                Vector3 result = v + damping;
+                
+                requestVelocityForceServerRpc(holdPoint.GetComponent<NetworkObject>().NetworkObjectId, -result); // Because source of all
+                requestVelocityForceServerRpc(player.GetComponent<NetworkObject>().NetworkObjectId, result);
+
+                holdPoint.GetComponent<Rigidbody>().AddForce(-result);
+                player.GetComponent<Rigidbody>().AddForce(result);
+            }
+        }
+        if(Arms.ContainsKey("Right"))
+        {
+            GameObject[] objects = Arms["Right"];
+            var hitPoint = objects[0];
+            var holdPoint = objects[1];
+
+            if (holdPoint != null && hitPoint != null) {
+                Vector3 anchorPos = player.transform.position;
+
+                //Offsetting so it does rotate around where the hand is located
+                Vector3 offset = player.transform.right * -armSize;
+                anchorPos += offset;
+
+                //Stiffness + Damping
+                var distance = holdPoint.transform.position - anchorPos; // Hand position and hook position
+                var distancePlayer = distance.magnitude;
+                Vector3 v = distance.normalized * Stiffness * (distancePlayer - freeLength);
+
+                //Damping
+                Vector3 damping = -(player.GetComponent<Rigidbody>().linearVelocity-holdPoint.GetComponent<Rigidbody>().linearVelocity)*Damping;
+                
+                //Sum of forces
+                Vector3 result = v + damping;
+                
+                requestVelocityForceServerRpc(holdPoint.GetComponent<NetworkObject>().NetworkObjectId, -result); // Because source off all?
+                requestVelocityForceServerRpc(player.GetComponent<NetworkObject>().NetworkObjectId, result);
+
+                holdPoint.GetComponent<Rigidbody>().AddForce(-result);
+                player.GetComponent<Rigidbody>().AddForce(result);
+            }
+        }
+    }
+}
