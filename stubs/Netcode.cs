@@ -25,13 +25,15 @@ namespace Unity.Netcode
 
         public ulong LocalClientId => 0;
         public NetworkSpawnManager SpawnManager = new NetworkSpawnManager();
-        public Dictionary<ulong, NetworkClient> ConnectedClients = new Dictionary<ulong, NetworkClient>();
     }
 
     public class NetworkSpawnManager
     {
         public Dictionary<ulong, NetworkObject> SpawnedObjects = new Dictionary<ulong, NetworkObject>();
+        internal Dictionary<ulong, NetworkObject> playerObjects = new Dictionary<ulong, NetworkObject>();
         internal ulong lastId;
+
+        public NetworkObject GetPlayerNetworkObject(ulong clientId) => playerObjects.GetValueOrDefault(clientId);
 
         public NetworkObject InstantiateAndSpawn(NetworkObject networkPrefab)
         {
@@ -39,11 +41,6 @@ namespace Unity.Netcode
             networkObject.Spawn();
             return networkObject;
         }
-    }
-
-    public class NetworkClient
-    {
-        public NetworkObject PlayerObject;
     }
 
     public class NetworkObject : MonoBehaviour
@@ -64,7 +61,7 @@ namespace Unity.Netcode
 
         public void SpawnAsPlayerObject(ulong clientId)
         {
-            NetworkManager.Singleton.ConnectedClients[clientId] = new NetworkClient { PlayerObject = this };
+            NetworkManager.Singleton.SpawnManager.playerObjects[clientId] = this;
             Spawn();
         }
 

@@ -77,9 +77,16 @@ namespace UnityEngine
 
     public class Object
     {
+        internal bool destroyed;
+
         public virtual string name { get; set; }
 
-        public static implicit operator bool(Object o) => o is not null;
+        // A destroyed object counts as null, as in the engine
+        public static implicit operator bool(Object o) => o is not null && !o.destroyed;
+        public static bool operator ==(Object a, Object b) => ReferenceEquals(a ? a : null, b ? b : null);
+        public static bool operator !=(Object a, Object b) => !(a == b);
+        public override bool Equals(object other) => base.Equals(other);
+        public override int GetHashCode() => base.GetHashCode();
 
         // Clones a GameObject with copies of its components
         public static GameObject Instantiate(GameObject original, Vector3 position, Quaternion rotation)
@@ -103,17 +110,19 @@ namespace UnityEngine
             return Instantiate(original, original.transform.position, original.transform.rotation);
         }
 
-        // A GameObject leaves the scene, a component leaves its GameObject
+        // A GameObject leaves the scene, a component leaves its GameObject; both are destroyed
         public static void Destroy(Object obj)
         {
             if (obj is GameObject gameObject)
             {
                 Scene.objects.Remove(gameObject);
+                gameObject.components.ForEach(each => each.destroyed = true);
             }
             else if (obj is Component component)
             {
                 component.gameObject.components.Remove(component);
             }
+            obj?.destroyed = true;
         }
     }
 
@@ -170,7 +179,10 @@ namespace UnityEngine
 
     public class Component : Object
     {
-        public GameObject gameObject { get; internal set; }
+        private GameObject owner;
+
+        // Read from a destroyed component, it throws, as in the engine
+        public GameObject gameObject { get => destroyed ? throw new NullReferenceException("The object has been destroyed") : owner; internal set => owner = value; }
         public Transform transform => gameObject.transform;
         public override string name { get => gameObject.name; set => gameObject.name = value; }
 

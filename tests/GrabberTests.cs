@@ -65,6 +65,9 @@ public class GrabberTests
         Assert.Equal(0, ((shoulder + hit) / 2 - arm.position).magnitude, 4);
         Vector3 axis = arm.rotation * new Vector3(0, 1, 0), n = line.normalized;
         Assert.Equal(1, Math.Abs(axis.x * n.x + axis.y * n.y + axis.z * n.z), 4);
+        // A held object that is despawned stops its arm's drawing, not the frame
+        GameObject.Find("Wall").GetComponent<NetworkObject>().Despawn();
+        Frames("");
     }
 
     [Fact]
@@ -87,13 +90,13 @@ public class GrabberTests
     public void SpringPullsThePlayerAndTheHoldPointTogether()
     {
         // Grab frame: only the point moves (the player is still kinematic); the next frame pulls both, with
-        // Stiffness 1 and Damping 1.25, each force asked of the server and applied locally: 2 x 0.02 a frame
+        // Stiffness 1 and Damping 1.25, each force asked of the server, which on a host is applied once: 0.02 a frame
         Frames("e", "");
         Vector3 line = new Vector3(0, 0, 9.5f) - new Vector3(1, 0, 0), pull = line.normalized * (line.magnitude - 0.5f);
-        Vector3 expected = pull * (0.04f * (1 - 1.25f * 0.04f));
+        Vector3 expected = pull * (0.02f * (1 - 1.25f * 0.02f));
         Assert.Equal(0, (Body.linearVelocity - expected).magnitude, 4);
         var point = GameObject.Find("Cube(Clone)").GetComponent<Rigidbody>();
-        Assert.Equal(0, (point.linearVelocity + pull * 0.04f + expected).magnitude, 4);
+        Assert.Equal(0, (point.linearVelocity + pull * 0.02f + expected).magnitude, 4);
     }
 
     [Fact]

@@ -153,7 +153,7 @@ public class Grabber : NetworkBehaviour
         NetworkObject front = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID];
         NetworkObject back = NetworkManager.Singleton.SpawnManager.SpawnedObjects[pointID];
         NetworkObject hold = NetworkManager.Singleton.SpawnManager.SpawnedObjects[holdID];
-        NetworkObject playerObj = NetworkManager.Singleton.ConnectedClients[id].PlayerObject;
+        NetworkObject playerObj = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(id);
 
         front.name = (use_left ? "Left" : "Right") +"_Arm_"+id.ToString();
 
@@ -179,15 +179,15 @@ public class Grabber : NetworkBehaviour
         foreach (KeyValuePair<string, NetworkObject[]> pair in RenderArm)
         {
             NetworkObject[] Broken = pair.Value;
+            if (Broken[0] == null || Broken[1] == null || Broken[2] == null || Broken[3] == null)
+            {
+                continue;
+            }
+
             var arm = Broken[0].gameObject;
             var hitPoint = Broken[1].gameObject;
             var holdPoint = Broken[2].gameObject;
             var playerObject = Broken[3].gameObject;
-
-            if (arm == null || hitPoint == null || holdPoint == null || playerObject == null)
-            {
-                continue;
-            }
 
             bool use_left = arm.name.Split("_")[0] == "Left";
             Vector3 arm_start = playerObject.transform.position; // Sync with server  
@@ -308,8 +308,11 @@ public class Grabber : NetworkBehaviour
                 requestVelocityForceServerRpc(holdPoint.GetComponent<NetworkObject>().NetworkObjectId, -result); // Because source of all
                 requestVelocityForceServerRpc(player.GetComponent<NetworkObject>().NetworkObjectId, result);
 
-                holdPoint.GetComponent<Rigidbody>().AddForce(-result);
-                player.GetComponent<Rigidbody>().AddForce(result);
+                if (!IsServer) // On a host the request has applied it already
+                {
+                    holdPoint.GetComponent<Rigidbody>().AddForce(-result);
+                    player.GetComponent<Rigidbody>().AddForce(result);
+                }
             }
         }
         if(Arms.ContainsKey("Right"))
@@ -339,8 +342,11 @@ public class Grabber : NetworkBehaviour
                 requestVelocityForceServerRpc(holdPoint.GetComponent<NetworkObject>().NetworkObjectId, -result); // Because source off all?
                 requestVelocityForceServerRpc(player.GetComponent<NetworkObject>().NetworkObjectId, result);
 
-                holdPoint.GetComponent<Rigidbody>().AddForce(-result);
-                player.GetComponent<Rigidbody>().AddForce(result);
+                if (!IsServer) // On a host the request has applied it already
+                {
+                    holdPoint.GetComponent<Rigidbody>().AddForce(-result);
+                    player.GetComponent<Rigidbody>().AddForce(result);
+                }
             }
         }
     }
