@@ -77,7 +77,7 @@ public class Grabber : NetworkBehaviour
             pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             pointWithJoint.GetComponent<NetworkObject>().Spawn();
             pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
-            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.gameObject.GetComponent<Rigidbody>().isKinematic);
+            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.GetComponent<Rigidbody>().isKinematic);
             return;
         }else
         {
@@ -85,7 +85,7 @@ public class Grabber : NetworkBehaviour
             pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             pointWithJoint.GetComponent<NetworkObject>().Spawn();
             pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
-            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.gameObject.GetComponent<Rigidbody>().isKinematic);
+            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.GetComponent<Rigidbody>().isKinematic);
         }
     }
 
@@ -186,7 +186,6 @@ public class Grabber : NetworkBehaviour
 
             var arm = Broken[0].gameObject;
             var hitPoint = Broken[1].gameObject;
-            var holdPoint = Broken[2].gameObject;
             var playerObject = Broken[3].gameObject;
 
             bool use_left = arm.name.Split("_")[0] == "Left";
@@ -275,7 +274,7 @@ public class Grabber : NetworkBehaviour
             }
         }
 
-        if ((Input.GetKeyUp("e") || Input.GetKeyUp("q")))
+        if (Input.GetKeyUp("e") || Input.GetKeyUp("q"))
         {
             once = false;
         }
