@@ -48,36 +48,36 @@ public class Grabber : NetworkBehaviour
     }
 
     [ServerRpc]
-    private void createArmsServerRpc(ulong hitPointID, Vector3 hitPos, bool use_Left, ServerRpcParams rpcParams = default)
+    private void createArmsServerRpc(ulong hitObjectID, Vector3 hitPos, bool use_left, ServerRpcParams rpcParams = default)
     {
         //find gameObject using NetworkObject
-        var hitPoint = NetworkManager.Singleton.SpawnManager.SpawnedObjects[hitPointID].gameObject;
+        var hitObject = NetworkManager.Singleton.SpawnManager.SpawnedObjects[hitObjectID].gameObject;
         ulong id = rpcParams.Receive.SenderClientId;
 
         //Debug + Logic
-        Debug.Log("Grabbed: "+hitPoint.name+" | Client ID: "+id);
-        if (hitPoint.tag == "EditorOnly" || hitPoint.tag == "Player")
+        Debug.Log("Grabbed: "+hitObject.name+" | Client ID: "+id);
+        if (hitObject.tag == "EditorOnly" || hitObject.tag == "Player")
         {
             Debug.LogWarning("Object is not grabbable!");
             return;
         }
 
-        var rb = hitPoint.GetComponent<Rigidbody>();
+        var rb = hitObject.GetComponent<Rigidbody>();
         if (rb == null)
         {
-            rb =hitPoint.AddComponent<Rigidbody>();
+            rb =hitObject.AddComponent<Rigidbody>();
         }
-        GameObject downPoint = NetworkManager.Singleton.SpawnManager.InstantiateAndSpawn(prefabCube.GetComponent<NetworkObject>()).gameObject;
+        GameObject arm = NetworkManager.Singleton.SpawnManager.InstantiateAndSpawn(prefabCube.GetComponent<NetworkObject>()).gameObject;
 
         GameObject pointWithJoint;
 
-        if (use_Left)
+        if (use_left)
         {
             pointWithJoint = Instantiate(prefabCube, hitPos, Quaternion.identity);
             pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             pointWithJoint.GetComponent<NetworkObject>().Spawn();
             pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
-            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.GetComponent<Rigidbody>().isKinematic);
+            createVisualClientRpc(arm.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitObjectID, id, use_left, hitObject.GetComponent<Rigidbody>().isKinematic);
             return;
         }else
         {
@@ -85,7 +85,7 @@ public class Grabber : NetworkBehaviour
             pointWithJoint.transform.localScale = new Vector3(0.1f, 0.1f, 0.1f);
             pointWithJoint.GetComponent<NetworkObject>().Spawn();
             pointWithJoint.AddComponent<FixedJoint>().connectedBody = rb;
-            createVisualClientRpc(downPoint.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitPointID, id, use_Left, hitPoint.GetComponent<Rigidbody>().isKinematic);
+            createVisualClientRpc(arm.GetComponent<NetworkObject>().NetworkObjectId, pointWithJoint.GetComponent<NetworkObject>().NetworkObjectId, hitObjectID, id, use_left, hitObject.GetComponent<Rigidbody>().isKinematic);
         }
     }
 
@@ -130,16 +130,16 @@ public class Grabber : NetworkBehaviour
     [ClientRpc]
     private void removeArmClientRpc(ulong armID, ulong id)
     {
-        bool use_Left = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID].name.Split("_")[0] == "Left";
+        bool use_left = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID].name.Split("_")[0] == "Left";
 
         //Remove from list on clients
-        string panel = (use_Left ? "Left" : "Right") + "_" + id.ToString();
-        RenderArm.Remove(panel);
+        string armKey = (use_left ? "Left" : "Right") + "_" + id.ToString();
+        RenderArm.Remove(armKey);
 
         if (localClientId == id)
         {
-            Arms.Remove(use_Left ? "Left" : "Right");
-            Holding.Remove(use_Left ? "Left" : "Right");
+            Arms.Remove(use_left ? "Left" : "Right");
+            Holding.Remove(use_left ? "Left" : "Right");
         }
     }
 
@@ -150,25 +150,25 @@ public class Grabber : NetworkBehaviour
         {
             return;
         }
-        NetworkObject front = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID];
-        NetworkObject back = NetworkManager.Singleton.SpawnManager.SpawnedObjects[pointID];
+        NetworkObject arm = NetworkManager.Singleton.SpawnManager.SpawnedObjects[armID];
+        NetworkObject hitPoint = NetworkManager.Singleton.SpawnManager.SpawnedObjects[pointID];
         NetworkObject hold = NetworkManager.Singleton.SpawnManager.SpawnedObjects[holdID];
         NetworkObject playerObj = NetworkManager.Singleton.SpawnManager.GetPlayerNetworkObject(id);
 
-        front.name = (use_left ? "Left" : "Right") +"_Arm_"+id.ToString();
+        arm.name = (use_left ? "Left" : "Right") +"_Arm_"+id.ToString();
 
-        Destroy(front.gameObject.GetComponent<BoxCollider>());
-        Destroy(front.gameObject.GetComponent<NetworkRigidbody>());
-        Destroy(front.gameObject.GetComponent<Rigidbody>());
-        Destroy(back.gameObject.GetComponent<BoxCollider>());
+        Destroy(arm.gameObject.GetComponent<BoxCollider>());
+        Destroy(arm.gameObject.GetComponent<NetworkRigidbody>());
+        Destroy(arm.gameObject.GetComponent<Rigidbody>());
+        Destroy(hitPoint.gameObject.GetComponent<BoxCollider>());
 
         //Deal with Updating Arms
-        string panel = front.name.Split("_")[0] + "_" + front.name.Split("_")[2];
-        RenderArm.Add(panel, new NetworkObject[] {front, back, hold, playerObj});
+        string armKey = arm.name.Split("_")[0] + "_" + arm.name.Split("_")[2];
+        RenderArm.Add(armKey, new NetworkObject[] {arm, hitPoint, hold, playerObj});
         
         if (localClientId == id)
         {
-            Arms.Add(use_left ? "Left" : "Right", new GameObject[] { front.gameObject, back.gameObject });
+            Arms.Add(use_left ? "Left" : "Right", new GameObject[] { arm.gameObject, hitPoint.gameObject });
             Holding.Add(use_left ? "Left" : "Right", isKinematic);
         }
     }
@@ -178,15 +178,15 @@ public class Grabber : NetworkBehaviour
     {
         foreach (KeyValuePair<string, NetworkObject[]> pair in RenderArm)
         {
-            NetworkObject[] Broken = pair.Value;
-            if (Broken[0] == null || Broken[1] == null || Broken[2] == null || Broken[3] == null)
+            NetworkObject[] parts = pair.Value;
+            if (parts[0] == null || parts[1] == null || parts[2] == null || parts[3] == null)
             {
                 continue;
             }
 
-            var arm = Broken[0].gameObject;
-            var hitPoint = Broken[1].gameObject;
-            var playerObject = Broken[3].gameObject;
+            var arm = parts[0].gameObject;
+            var hitPoint = parts[1].gameObject;
+            var playerObject = parts[3].gameObject;
 
             bool use_left = arm.name.Split("_")[0] == "Left";
             Vector3 arm_start = playerObject.transform.position; // Sync with server  
@@ -283,10 +283,10 @@ public class Grabber : NetworkBehaviour
         if (Arms.ContainsKey("Left"))
         {
             GameObject[] objects = Arms["Left"];
-            var hitPoint = objects[0];
+            var arm = objects[0];
             var holdPoint = objects[1];
 
-            if (holdPoint != null && hitPoint != null) {
+            if (holdPoint != null && arm != null) {
                 Vector3 anchorPos = player.transform.position;
 
                 //Offsetting so it does rotate around where the hand is located
@@ -317,10 +317,10 @@ public class Grabber : NetworkBehaviour
         if(Arms.ContainsKey("Right"))
         {
             GameObject[] objects = Arms["Right"];
-            var hitPoint = objects[0];
+            var arm = objects[0];
             var holdPoint = objects[1];
 
-            if (holdPoint != null && hitPoint != null) {
+            if (holdPoint != null && arm != null) {
                 Vector3 anchorPos = player.transform.position;
 
                 //Offsetting so it does rotate around where the hand is located
