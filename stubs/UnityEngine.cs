@@ -153,8 +153,6 @@ namespace UnityEngine
             Scene.objects.Add(this);
         }
 
-        public GameObject gameObject => this;
-
         public static GameObject Find(string name) => Scene.objects.Find(o => o.name == name);
 
         public T AddComponent<T>() where T : Component, new()
